@@ -66,7 +66,7 @@ public class WindowsClientTests
         File.Delete(edge); File.Copy(stub, edge);
         Assert.Equal("업무 화면을 열었습니다.", Open(" " + Site + " ").message);
         for (var i = 0; i < 100 && (!File.Exists(calls) || File.ReadAllText(calls).Length == 0); i++) Thread.Sleep(100);
-        Assert.Equal("--app=" + Site + "\n", File.ReadAllText(calls)); // the rejected addresses started nothing
+        Assert.Equal("--app=" + Site + "\n", File.ReadAllText(calls));
         Assert.Equal(Site, File.ReadAllText(Settings));
     }
 }
