@@ -11,7 +11,7 @@ sealed class WindowsClient : Form
     const string DefaultAddress = "http://127.0.0.1:4318/";
     const string AccountGuide = "배달대행사의 관리자 PC 주소를 입력하고, 열린 업무 화면에서 관리자 계정으로 로그인하세요.";
     const string SettingsFolder = "Manager";
-    readonly string settings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DorraLor", "Manager", "server.txt");
+    readonly string settings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DorraLor", SettingsFolder, "server.txt");
     readonly TextBox address = new TextBox();
     readonly Label message = new Label();
 
